@@ -678,6 +678,7 @@ namespace Belveza.FileImporter4ELO
 
                                 new_id = m_ix.checkinSord(sord, mbZ, LockC.NO);
                                 id = new_id.ToString();
+                                foundSord = sord;
 
                                 context.SordId = new_id;
 
