@@ -20,7 +20,8 @@ namespace Belveza.FileImporter4ELO
         public static int Main(string[] args)
         {
             ProgramAction action = ProgramAction.Default;
-            bool argsOk = args.Length > 0 && File.Exists(Path.Combine(args[0], "config.xml"));
+            string configFile = args.Length > 0 ? Path.Combine(args[0], "config.xml") : null;
+            bool argsOk = configFile != null && File.Exists(configFile);
 
             foreach (string arg in args.Skip(1))
             {
@@ -47,7 +48,7 @@ namespace Belveza.FileImporter4ELO
             try
             {
                 MigrationConfig config;
-                using (Stream stm = File.OpenRead(Path.Combine(args[0], "config.xml")))
+                using (Stream stm = File.OpenRead(configFile))
                     config = (MigrationConfig)new XmlSerializer(typeof(MigrationConfig)).Deserialize(stm);
 
                 if (action == ProgramAction.Analyze)

@@ -13,6 +13,10 @@ namespace Belveza.IO.FileSystem
         {
         }
 
+        internal Win32DirInfo(DirectoryInfo info) : base(info)
+        {
+        }
+
         /// <summary>
         /// The folder's entries in name order, subfolders as Win32DirInfo; alternate streams (names that hold ':') are left out
         /// </summary>
@@ -21,7 +25,7 @@ namespace Belveza.IO.FileSystem
             return ((DirectoryInfo)m_info).GetFileSystemInfos()
                 .Where(i => !i.Name.Contains(":"))
                 .OrderBy(i => i.Name, StringComparer.Ordinal)
-                .Select(i => i is DirectoryInfo ? new Win32DirInfo(i.FullName) : new Win32FileInfo(i.FullName))
+                .Select(i => i is DirectoryInfo ? new Win32DirInfo((DirectoryInfo)i) : new Win32FileInfo(i))
                 .ToArray();
         }
     }

@@ -10,11 +10,7 @@ namespace Belveza.IO.FileSystem
     {
         protected readonly FileSystemInfo m_info;
 
-        public Win32FileInfo(string path) : this(new FileInfo(path))
-        {
-        }
-
-        protected Win32FileInfo(FileSystemInfo info)
+        internal Win32FileInfo(FileSystemInfo info)
         {
             m_info = info;
         }
