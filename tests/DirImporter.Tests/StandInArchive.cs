@@ -21,6 +21,7 @@ namespace DirImporter.Tests
         public readonly string Url = "http://127.0.0.1:" + FreePort() + "/ix-Archive/ix";
         public readonly string Folder = Path.Combine(Path.GetTempPath(), "DirImporterTest" + Guid.NewGuid().ToString("N"));
         private readonly Process m_server;
+        private IXConnIXServicePortIF_2 m_ix;
 
         public StandInArchive(bool startServer = true)
         {
@@ -92,7 +93,7 @@ namespace DirImporter.Tests
 
         public IXConnIXServicePortIF_2 Connect()
         {
-            return new IXConnFactory(Url, "DirImporter.Tests", "1.0").Create(User, Password, "test", "").Ix;
+            return m_ix ?? (m_ix = new IXConnFactory(Url, "DirImporter.Tests", "1.0").Create(User, Password, "test", "").Ix);
         }
 
         public Sord[] Children(string parentId)
