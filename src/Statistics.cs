@@ -311,7 +311,7 @@ namespace Belveza.FileImporter4ELO
 
             if (x.TotalBytes > y.TotalBytes)
                 iRetVal = -1;
-            else
+            else if (x.TotalBytes < y.TotalBytes)
                 iRetVal = 1;
 
             return iRetVal;
