@@ -27,9 +27,10 @@ namespace Belveza.FileImporter4ELO.Core
                 }
                 XslTransform myXslTrans = new XslTransform();
                 myXslTrans.Load(sXslPath);
-                XmlTextWriter result = new XmlTextWriter(sDstFile, System.Text.Encoding.UTF8);
-                myXslTrans.Transform(myXPathDoc, null, result);
-                result.Close();
+                using (XmlTextWriter result = new XmlTextWriter(sDstFile, System.Text.Encoding.UTF8))
+                {
+                    myXslTrans.Transform(myXPathDoc, null, result);
+                }
                 sRetVal = sDstFile;
             }
             catch (Exception e)
