@@ -106,7 +106,12 @@ namespace Belveza.FileImporter4ELO
 				string sourceCodeFile = Path.Combine(AppDomainExchange.ConfigPath, "script.cs");
 
 				if (!File.Exists(sourceCodeFile))
+				{
+					// No object is returned to dispose, so a connection opened above is logged out.
+					if (m_ownsConnection)
+						m_ixConn.Logout();
 					throw new FileNotFoundException("Script file does not exist", sourceCodeFile);
+				}
 
 				log.DebugFormat("Trying to load script file: {0}", sourceCodeFile);
 
