@@ -119,8 +119,12 @@ namespace Belveza.FileImporter4ELO
 
 				m_scriptType = m_scriptAssembly.GetType("Script", false);
 
+				// Without a class Script the import runs without hooks.
 				if (m_scriptType == null)
+				{
 					log.ErrorFormat("Cannot find class Script in script");
+					return;
+				}
 
 				// The Script constructor receives the configuration and the connection, so hooks
 				// can use the same session as the importer.
