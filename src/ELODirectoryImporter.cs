@@ -338,7 +338,7 @@ namespace Belveza.FileImporter4ELO
 				{
 					// The marker lives in an alternate data stream named "ELO" on the file itself;
 					// its stored Guid is checked out directly, and a deleted entry counts as not
-					// found.
+					// found, as does a marker that can't be read or checked out (logged below).
 					Win32AlternateStream aelo = fi.GetAlternateStream("ELO");
 
 					if (aelo.Exists)
@@ -360,7 +360,7 @@ namespace Belveza.FileImporter4ELO
 				}
 				catch (Exception ex)
 				{
-
+					log.Warn("Could not look up the ELO marker of " + fi.FullName + ": ", ex);
 				}
 			}
 
