@@ -40,7 +40,7 @@ namespace Belveza.FileImporter4ELO
 
             AppDomainExchange.ConfigPath = args[0];
 
-            if (File.Exists(Log4NetUtils.OwnExeFile + ".log4net"))
+            if (File.Exists(AppEngine.OwnExeFile + ".log4net"))
                 Log4NetUtils.installLog4jLoggers();
             else
                 Log4NetUtils.installLog4jConsoleLogger();
