@@ -41,9 +41,9 @@ namespace Belveza.FileImporter4ELO
             AppDomainExchange.ConfigPath = args[0];
 
             if (File.Exists(AppEngine.OwnExeFile + ".log4net"))
-                Log4NetUtils.installLog4jLoggers();
+                Log4NetUtils.installLog4NetLoggers();
             else
-                Log4NetUtils.installLog4jConsoleLogger();
+                Log4NetUtils.installLog4NetConsoleLogger();
 
             try
             {

@@ -29,13 +29,13 @@ namespace Belveza.FileImporter4ELO.Core
         /// DirImporter.exe --> DirImporter.exe.log4net
         /// AppLogger.exe   --> AppLogger.exe.log4net
         /// </summary>
-        public static void installLog4jLoggers()
+        public static void installLog4NetLoggers()
         {
             string sFile = OwnExeFile + ".log4net";
             XmlConfigurator.ConfigureAndWatch(new FileInfo(sFile));    
         }
 
-        public static void installLog4jConsoleLogger()
+        public static void installLog4NetConsoleLogger()
         {
             ConsoleAppender appender = new ConsoleAppender();
             appender.Layout = new PatternLayout(@"%d [%t] %-5p %c - %m%n");
