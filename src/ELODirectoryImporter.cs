@@ -416,7 +416,7 @@ namespace Belveza.FileImporter4ELO
 
 					FindResult fr = m_ix.findFirstSords(findInfo, 100, sordZ);
 
-					int level = 0;
+					int offset = 0;
 
 					while (true)
 					{
@@ -457,13 +457,13 @@ namespace Belveza.FileImporter4ELO
 										break;
 								}
 							}
-							// level is the running offset of results already read, passed to
+							// offset is the running count of results already read, passed to
 							// findNextSords to request the next page.
-							level += fr.sords.Length;
+							offset += fr.sords.Length;
 						}
 
 						if (fr.moreResults && currentEloItem == null)
-							fr = m_ix.findNextSords(fr.searchId, level, 100, sordZ);
+							fr = m_ix.findNextSords(fr.searchId, offset, 100, sordZ);
 						else
 							break;
 					}
@@ -1086,29 +1086,29 @@ namespace Belveza.FileImporter4ELO
 
 				EditInfo ei = m_ix.checkoutSord(parentId, EditInfoC.mbSordLean, LockC.NO);
 
-				Sord iwParentId = ei.sord;
+				Sord parentSord = ei.sord;
 
 				// Parent types of 254 or above, the value new documents get, are rejected, except
 				// 9999, whose children start again at level 1; any other type t gives new
 				// top-level folders type t + 1.
-				if (iwParentId.type >= 254 && iwParentId.type != 9999)
+				if (parentSord.type >= 254 && parentSord.type != 9999)
 				{
-					log.ErrorFormat("ParentID is of wrong type: " + iwParentId.type);
+					log.ErrorFormat("ParentID is of wrong type: " + parentSord.type);
 				}
 				else
 				{
-					log.InfoFormat("ParentID type is " + iwParentId.type);
+					log.InfoFormat("ParentID type is " + parentSord.type);
 
-					if (iwParentId.type == 9999)
+					if (parentSord.type == 9999)
 						nextLevel = 1;
 					else
-						nextLevel = iwParentId.type + 1;
+						nextLevel = parentSord.type + 1;
 
 					goOn = true;
 
 					// From here on the parent is addressed by its guid, so the FSPATH lookups in
 					// LookupItem use a stable id instead of the path that was passed in.
-					parentId = iwParentId.guid;
+					parentId = parentSord.guid;
 				}
 			}
 			catch (Exception ex)
