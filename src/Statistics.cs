@@ -90,7 +90,7 @@ namespace Belveza.FileImporter4ELO
             string sRetVal = "";
             string unit = "B";
 
-            decimal value = (decimal)size;
+            decimal value = size;
             decimal start = 1024;
 
             decimal limitKB = start;
@@ -129,7 +129,6 @@ namespace Belveza.FileImporter4ELO
 
         protected void FillDisplayNameMimeType()
         {
-            string sExtension = string.Empty;
             // assoziated program
 
             if (!String.IsNullOrEmpty(Extension))
@@ -140,11 +139,9 @@ namespace Belveza.FileImporter4ELO
                     RegistryKey extKey = Registry.ClassesRoot.OpenSubKey(Extension);
                     if (extKey != null)
                     {
-                        object oValue = extKey.GetValue("");
-                        string sVal = (string)oValue;
+                        string sVal = (string)extKey.GetValue("");
 
-                        object oContentTypeValue = extKey.GetValue("Content type");
-                        m_mimeType = (string)oContentTypeValue;
+                        m_mimeType = (string)extKey.GetValue("Content type");
 
                         if (!String.IsNullOrEmpty(sVal))
                         {
@@ -335,7 +332,7 @@ namespace Belveza.FileImporter4ELO
             string sRetVal = "";
             string unit = "B";
 
-            decimal value = (decimal)size;
+            decimal value = size;
             decimal start = 1024;
 
             decimal limitKB = start;
