@@ -24,7 +24,7 @@ namespace Belveza.FileImporter4ELO
         /// <returns>An instance</returns>
         public static ELOAlternateStreamInfo FromFile(string fileName)
         {
-            using (Stream stm = System.IO.File.OpenRead(fileName))
+            using (Stream stm = File.OpenRead(fileName))
                 return FromStream(stm);
         }
 

@@ -61,15 +61,15 @@ namespace Belveza.FileImporter4ELO
 		private Type m_scriptType = null;
 		private object m_scriptObject = null;
 
-		private System.Reflection.MethodInfo m_methodAfterCheckinDocument = null;
-		private System.Reflection.MethodInfo m_methodAfterCheckinFolder = null;
+		private MethodInfo m_methodAfterCheckinDocument = null;
+		private MethodInfo m_methodAfterCheckinFolder = null;
 
-		private System.Reflection.MethodInfo m_methodBeforeCheckinDocument = null;
-		private System.Reflection.MethodInfo m_methodBeforeCheckinFolder = null;
+		private MethodInfo m_methodBeforeCheckinDocument = null;
+		private MethodInfo m_methodBeforeCheckinFolder = null;
 
-		private System.Reflection.MethodInfo m_methodGetImportMode = null;
+		private MethodInfo m_methodGetImportMode = null;
 
-		private System.Reflection.MethodInfo m_methodImportDirFinished = null;
+		private MethodInfo m_methodImportDirFinished = null;
 
 		/// <summary>
 		/// True only when the constructor opened the connection itself; Dispose logs out only in

@@ -16,8 +16,8 @@ namespace Belveza.FileImporter4ELO
             }
         }
 
-        private EloixClient.IndexServer.IXConnection m_ixConn = null;
-        private EloixClient.IndexServer.IXConnIXServicePortIF_2 m_ix = null;
+        private IXConnection m_ixConn = null;
+        private IXConnIXServicePortIF_2 m_ix = null;
 
         public ELOIXHelper(string indexServerURL, string userName, string password)
         {
@@ -28,12 +28,12 @@ namespace Belveza.FileImporter4ELO
 
         public ELODocMask[] GetMaskNames()
         {
-            EloixClient.IndexServer.EditInfoZ ediz = new EloixClient.IndexServer.EditInfoZ(1, EloixClient.IndexServer.SordC.mbOnlyGuid);
+            EditInfoZ ediz = new EditInfoZ(1, SordC.mbOnlyGuid);
 
-            EloixClient.IndexServer.EditInfo ei = m_ix.createSord("0", "0", ediz);
+            EditInfo ei = m_ix.createSord("0", "0", ediz);
 
-            System.Collections.Generic.List<ELODocMask> lst_ret = new System.Collections.Generic.List<ELODocMask>();
-            foreach (EloixClient.IndexServer.MaskName mn in ei.maskNames)
+            List<ELODocMask> lst_ret = new List<ELODocMask>();
+            foreach (MaskName mn in ei.maskNames)
             {
                 ELODocMask edm = new ELODocMask();
                 if (!mn.documentMask)
