@@ -573,7 +573,7 @@ namespace Belveza.FileImporter4ELO
 
 						if (ft == null || ft.ImportMode == ImportMode.Skip)
 						{
-							if (ft == null || ft.ImportMode == ImportMode.Skip)
+							if (ft != null && ft.ImportMode == ImportMode.Skip)
 								log.InfoFormat("Skipping file {0} - File extension {1} marked as skipped.", fileEntry.FullName, extension);
 							else
 								log.InfoFormat("Skipping file {0} - File type for extension {1} is missing.", fileEntry.FullName, extension);
